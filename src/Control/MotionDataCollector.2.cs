@@ -1,0 +1,37 @@
+using BRARAVEL.Api.Common.Logger;
+using BRARAVEL.Api.Common.Monitor;
+
+namespace BRARAVEL.Motion.Control
+{
+    public partial class MotionDataCollector : BaseMonitor
+    {
+        
+        /// <summary>
+        /// Runs once, before any static member is first used, so the logger is assigned before
+        /// other code runs.
+        /// </summary>
+        static MotionDataCollector()
+        {
+            nYr8KN12k3 = LogFactory.Get("MotionDataCollector");
+        }
+        
+        /// <summary>
+        /// Private, so only this class can create instances.
+        /// </summary>
+        private MotionDataCollector()
+        {
+            
+        }
+
+        public static MotionDataCollector Instance()
+        {
+            return null;
+            
+        }
+
+        private void CollectData(object d)
+        {
+            
+        }
+    }
+}
