@@ -113,13 +113,13 @@ public class MotionCacherDefault : MotionCacher
     }
 
     /// <summary>
-    /// Only entries with BitOption 1 are returned here. An entry with the same code but BitOption 2
+    /// Only entries with PDO.RW 1 are returned here. An entry with the same code but PDO.RW 2
     /// is found only by the read lookup.
     /// </summary>
     public override MotionPdo? GetMotionWritePdo(string code)
     {
         var pdoList = MotionConfigStore.GetMotionPdos();
-        MotionPdo? model = pdoList.ToList().Find(model => model.Code == code && model.BitOption == 1);
+        MotionPdo? model = pdoList.ToList().Find(model => model.Code == code && model.PDO.RW == 1);
 
         return model;
     }
@@ -127,7 +127,7 @@ public class MotionCacherDefault : MotionCacher
     public override MotionPdo? GetMotionReadPdo(string code)
     {
         var pdoList = MotionConfigStore.GetMotionPdos();
-        MotionPdo? model = pdoList.ToList().Find(model => model.Code == code && model.BitOption == 2);
+        MotionPdo? model = pdoList.ToList().Find(model => model.Code == code && model.PDO.RW == 2);
         return model;
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using BRARAVEL.Api;
 using BRARAVEL.Api.Beckhoff.Driver;
 using BRARAVEL.Api.Common.Logger;
@@ -6,6 +7,7 @@ using BRARAVEL.Api.Machine;
 using BRARAVEL.Api.Motion;
 using BRARAVEL.Api.Motion.Config;
 using BRARAVEL.Api.Motion.Driver;
+using BRARAVEL.Motion.Control;
 
 namespace BRARAVEL.Motion;
 
@@ -59,7 +61,17 @@ public class MotionLoader : Loader
         return;
     }
 
+    /// <summary>
+    /// Opens the card, hands the configured axes and analog channels to the machine context, then
+    /// starts the data collector.
+    /// </summary>
     private void StartCard()
     {
+        _motionCard = _driverManager.GetControlDriver();
+        _motionCard.InitBoard();
+        _machineConf.TuningAxises = _motionCacher.LoadCachedAxes();
+        _machineConf.TuningADValues = _motionConfigStore.GetMotionIOControllers().SelectMany(c => c.AoConfigurations)
+            .Select(ao => new TuningADValue { Code = ao.Code, Index = ao.IO.SiteNo }).ToList();
+        MotionDataCollector.Instance().Start();
     }
 }

@@ -1,4 +1,5 @@
 using BRARAVEL.Api.Common.Logger;
+using BRARAVEL.Api.Common.Util;
 using BRARAVEL.Api.Motion;
 using BRARAVEL.Api.Motion.Control;
 using BRARAVEL.Api.Motion.Driver;
@@ -34,7 +35,7 @@ namespace BRARAVEL.Motion.Control
             // The cacher is a shared singleton, so the axes and outputs it returns come from the
             // same cache as other users.
             cacher = MotionCacher.Instance;
-            driver = MotionApi.LoadParser();
+            driver = MotionDriverFactory.GetDriverParser();
         }
 
         /// <summary>
@@ -86,7 +87,7 @@ namespace BRARAVEL.Motion.Control
             motionIOs = null;
 
             //获取配置的轴数据
-            if (captureAxes == null)
+            if (captureAxes != null)
             {
                 motionAxes = cacher.LoadCachedAxes();
                 if (motionAxes.IsEmpty())
@@ -99,7 +100,7 @@ namespace BRARAVEL.Motion.Control
             }
 
             //获取配置的DO数据
-            if (captureDos == null)
+            if (captureDos != null)
             {
                 List<MotionIODev> devs = cacher.LoadCachedIODevs();
                 if (devs.IsEmpty())
@@ -131,7 +132,7 @@ namespace BRARAVEL.Motion.Control
                 {
                     // Positions count as equal within 0.0001, so 10.00005 and 10.0 match but
                     // 10.0002 and 10.0 do not; Id, name and alarm must match exactly.
-                    return d.AxisId == m.AxisId && d.Name == m.Name && Math.Abs(d.PosValue - m.PosValue) < 0.0001 && d.Alarm == m.Alarm;
+                    return d.AxisNo == m.AxisNo && d.Name == m.Name && Math.Abs(d.CoordinatePos - m.CoordinatePos) < 0.0001 && d.Alarm == m.Alarm;
                 },
                 (d, m) =>
                 {
@@ -192,9 +193,9 @@ namespace BRARAVEL.Motion.Control
             {
                 foreach (var axis in sAxes)
                 {
-                    // Captured axes are paired with configured ones by AxisId; an axis with no
+                    // Captured axes are paired with configured ones by AxisNo; an axis with no
                     // captured partner is reported with a null second item.
-                    var captured = captureAxes?.FirstOrDefault(c => c.AxisId == axis.AxisId);
+                    var captured = captureAxes?.FirstOrDefault(c => c.AxisNo == axis.AxisNo);
                     if (captured == null || !axisSameCmp(axis, captured))
                     {
                         mismatchAxes.Add((axis, captured));

@@ -1,4 +1,3 @@
-using BRARAVEL.Api.Utils;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,7 +15,7 @@ namespace BRARAVEL.Motion.Control
     /// </summary>
     public partial class MotionCheckerImpl : IMotionChecker
     {
-        private static readonly ILogger Logger = LogFactory.Get(nameof(MotionDriverManager));
+        private static readonly ILogger Logger = LogFactory.Get(nameof(MotionDriverFactory));
 
         /// <summary>모션 캐시</summary>
         private readonly MotionCacher _motionCacher;
@@ -39,13 +38,16 @@ namespace BRARAVEL.Motion.Control
         /// <summary>체크 주기(Low)</summary>
         public int IntervalLow { get; set; } = BRARAVEL.Api.Common.Config.ConfigDefList.MOTION_GENERAL_CHECK_CREQUENCY_L;
 
+        /// <summary>Cancelling it ends the polling of both modes.</summary>
+        public CancellationTokenSource Cts { get; set; } = new();
+
         public MotionCheckerImpl()
         {
             this._motionCacher = MotionCacher.Instance;
             
-            this._motionDriver = MotionDriverManager.CheckInstance(99571);
+            this._motionDriver = MotionDriverFactory.GetControlDriver();
             
-            this._driverParser = MotionDriverManager.GetMotionParser(6157);
+            this._driverParser = MotionDriverFactory.GetDriverParser();
         }
 
         /// <summary>

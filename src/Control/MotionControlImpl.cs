@@ -140,8 +140,7 @@ namespace BRARAVEL.Motion.Control
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsCardConnected()
         {
-            // Always reports connected, without asking the driver.
-            return true;
+            return controlDriver_.CheckHealth();
         }
         #endregion
 
@@ -379,7 +378,7 @@ namespace BRARAVEL.Motion.Control
                 // Elapsed time is reported in whole seconds, rounded down. For example, 5300 ms is
                 // logged as 5s.
                 var seconds = Math.Floor(elapsed / 1E3);
-                logger_.Error($"{axis.Description}({axis.Code}) home timeout {seconds}s");
+                logger_.Error($"{axis.Desc}({axis.Code}) home timeout {seconds}s");
                 return false;
             }
 
@@ -1173,7 +1172,7 @@ namespace BRARAVEL.Motion.Control
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ReportAxisError(MotionAxis m)
         {
-            logger_.Error($"{m.Description}({m.Code}) alarm");
+            logger_.Error($"{m.Desc}({m.Code}) alarm");
         }
         #endregion
 

@@ -41,6 +41,7 @@ public class MotionModelConverter
         {
             return new MotionIO
             {
+                Id = t.Id,
                 Type = t.Type,
                 Code = t.Code,
                 Name = t.Name,

@@ -30,6 +30,12 @@ namespace BRARAVEL.Motion.Config.Entity
 
         public Int16 SiteNo { get; set; }
 
+        public Int16 SiteNoMutex { get; set; }
+
+        public Int16 Invert { get; set; }
+
+        public Int16 Trigger { get; set; }
+
         public Int16 Capacity { get; set; }
 
         public string Unit { get; set; }

@@ -12,17 +12,22 @@ namespace BRARAVEL.Motion.Config.Entity
     {
 
         /// <summary>
-        /// Only Catalog below is declared nullable; every other column, including UnitName, PTag
+        /// Only Desc and Catalog below are declared nullable; every other column, including UnitName, PTag
         /// and NTag, is not, so those strings need values before insert.
         /// </summary>
         public string Type { get; set; }
 
         public string Code { get; set; }
 
+        [SugarColumn(IsNullable = true)]
+        public string Desc { get; set; }
 
         [SugarColumn(IsNullable = true)]
         public string Catalog { get; set; }
 
+        public Int16 DevNo { get; set; }
+
+        public Int16 AxisType { get; set; }
 
         public Int16 Level { get; set; }
 

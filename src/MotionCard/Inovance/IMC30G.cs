@@ -1,9 +1,9 @@
 using System;
+using System.Linq;
 using System.Text;
 using BRARAVEL.Api.Common.Logger;
 using BRARAVEL.Api.Motion.Driver;
 using BRARAVEL.Api.Common.Util;
-using BRARAVEL.Api.Common.Exception;
 using BRARAVEL.Api.Motion.Model;
 using BRARAVEL.Api.Motion.Wrap.Imc;
 using System.Runtime.CompilerServices;
@@ -11,8 +11,7 @@ using System.Runtime.CompilerServices;
 namespace BRARAVEL.Motion.MotionCard.Inovance
 {
     /// <summary>
-    /// Driver for the IMC30G card behind IMotionDriver. Every member returns a fixed value and
-    /// makes no card call, so results never depend on the axis, channel or data passed in.
+    /// Driver for the IMC30G card behind IMotionDriver. Every member calls the IMC card library.
     /// </summary>
     public class IMC30G : IMotionDriver
     {
@@ -43,7 +42,13 @@ namespace BRARAVEL.Motion.MotionCard.Inovance
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InitBoard()
         {
-            
+            cardHandler = ImcApi.Open(indexNo);
+            axisNum = ImcApi.GetAxisNum();
+            axisStsLength = axisNum;
+            diNum = ImcApi.GetDiNum();
+            doNum = ImcApi.GetDoNum();
+            daNum = ImcApi.GetDaNum();
+            logger.Info($"card {indexNo} opened: {axisNum} axes, {diNum} DI, {doNum} DO, {daNum} DA");
         }
 
         /// <summary>
@@ -53,10 +58,7 @@ namespace BRARAVEL.Motion.MotionCard.Inovance
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetModelCode()
         {
-            
-            // The model code is always an empty string, so callers that match on model text must
-            // accept an empty value.
-            return String.Empty;
+            return ImcApi.ModelCode();
         }
 
         /// <summary>
@@ -66,287 +68,236 @@ namespace BRARAVEL.Motion.MotionCard.Inovance
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ulong GetHandler()
         {
-            // The handle is always 0, whatever the card state.
-            return 0;
+            return ImcApi.Handle();
         }
 
-        /// <summary>
-        /// Close and reset change no state, so they may be called repeatedly or in any order.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CloseBoard()
         {
-            
+            ImcApi.Close();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ResetBoard()
         {
-            
+            ImcApi.Reset();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CheckHealth()
         {
-            
-            // Always true, so a health poll never flags this card.
-            return true;
+            return ImcApi.EcatState() == 8;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetEcatStatus()
         {
-            
-            // Status is always 0.
-            return 0;
+            return ImcApi.EcatState();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetEcatErrorCode()
         {
-            
-            // The error code is always 0.
-            return 0;
+            return ImcApi.EcatError();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetAxisNum()
         {
-            
-            // All axis and I/O counts are 0, so any loop sized by them runs zero times.
-            return 0;
+            return ImcApi.GetAxisNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetDiNum()
         {
-            
-            return 0;
+            return ImcApi.GetDiNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetDoNum()
         {
-            
-            return 0;
+            return ImcApi.GetDoNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetAdNum()
         {
-            
-            return 0;
+            return ImcApi.GetAdNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetDaNum()
         {
-            
-            return 0;
+            return ImcApi.GetDaNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsAxisEnable(short axisNo)
         {
-            
-            // Every axisNo reports enabled, including numbers beyond the zero axis count.
-            return true;
+            return ImcApi.IsEnabled(axisNo);
         }
 
-        /// <summary>
-        /// status is never assigned, so the caller's value comes back unchanged.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetAxisStatus(short axisNo, ref int status)
         {
-            
+            status = ImcApi.GetStatus(axisNo);
         }
 
-        /// <summary>
-        /// statusArr is neither replaced nor filled, so the caller's array keeps its old contents.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetMultiAxisStatus(short count, ref int[] statusArr)
         {
-            
+            statusArr = Enumerable.Range(0, count).Select(i => ImcApi.GetStatus((short)i)).ToArray();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AxisEnable(short axisNo)
         {
-            
+            ImcApi.Enable(axisNo, true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AxisDisable(short axisNo)
         {
-            
+            ImcApi.Enable(axisNo, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AxisEnabled(short axisNo, bool enabled)
         {
-            
+            ImcApi.Enable(axisNo, enabled);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short SetSoftLimit(short axisNo, ushort sourceSel, int limitN, int limitP)
         {
-            
-            // Returns 0 for any limits, and the limits are not checked against each other.
-            return 0;
+            return ImcApi.SetSoftLimit(axisNo, limitN, limitP);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetMoveProfile(short axisNo, AxisMoveParma moveParam)
         {
-            
+            ImcApi.SetProfile(axisNo, moveParam.Vel, moveParam.Acc, moveParam.Dec);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateMoveTargetProfile(short axisNo, AxisMoveParma moveParam)
         {
-            
+            ImcApi.SetProfile(axisNo, moveParam.Vel, moveParam.Acc, moveParam.Dec);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateMoveKeepProfile(short axisNo, AxisMoveParma moveParam)
         {
-            
+            ImcApi.SetProfile(axisNo, moveParam.Vel, moveParam.Acc, moveParam.Dec);
         }
 
-        /// <summary>
-        /// Each motion command returns 0 and leaves the axis untouched.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveRel(short axisNo, ushort direction, double dist)
         {
-            
-            return 0;
+            return ImcApi.MoveBy(axisNo, direction == 0 ? dist : -dist);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveAbs(short axisNo, ushort direction, double dist)
         {
-            
-            return 0;
+            return ImcApi.MoveTo(axisNo, direction == 0 ? dist : -dist);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveAbsUpdate(short axisNo, ushort direction, double dist)
         {
-            
-            return 0;
+            return ImcApi.MoveTo(axisNo, direction == 0 ? dist : -dist);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveKeep(short axisNo, double vel, ushort direction)
         {
-            
-            return 0;
+            return ImcApi.Keep(axisNo, vel);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveStop(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Stop(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MovePause(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Stop(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveResume(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Resume(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ClearCounter(short axisNo)
         {
-            
+            ImcApi.SetPos(axisNo, 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ClearError(short axisNo)
         {
-            
+            ImcApi.ClearAlarm(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short SetEncPos(short axisNo, double pos)
         {
-            
-            return 0;
+            return ImcApi.SetPos(axisNo, pos);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public double GetEncPos(short axisNo)
         {
-            
-            // The encoder position is always 0, even right after SetEncPos.
-            return 0;
+            return ImcApi.GetPos(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public double GetPrfPos(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.GetPos(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short EmgStop(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Stop(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short EmgStopAll()
         {
-            
-            return 0;
+            return (short)Enumerable.Range(0, ImcApi.GetAxisNum()).Sum(i => ImcApi.Stop((short)i));
         }
 
-        /// <summary>
-        /// Homing returns 0, and homeParam is not read.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short Home(short axisNo, AxisHomeParam homeParam)
         {
-            
-
-            return 0;
+            return ImcApi.Home(axisNo, homeParam.HomeMode, homeParam.MaxPos);
         }
 
-        /// <summary>
-        /// The home status is always 0, so a poll loop waiting on it sees only that value.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetHomeStatus(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.HomeStatus(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short EndHome(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Stop(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetIONum(ref ushort inNum, ref ushort outNum)
         {
-            
+            inNum = (ushort)ImcApi.GetDiNum();
+            outNum = (ushort)ImcApi.GetDoNum();
             return 0;
         }
 
@@ -359,138 +310,111 @@ namespace BRARAVEL.Motion.MotionCard.Inovance
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte GetDnoDi(short dno)
         {
-            
-            return 0;
+            return ImcApi.GetDi(dno);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetGrpDi(short grpno)
         {
-            
-            return 0;
+            return (short)ImcApi.GetDiPack(grpno, 1)[0];
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ushort[] GetPackDi(short packIndex, short packCnt)
         {
-            
-            // Returns null, not an empty array, so callers must check for null before indexing.
-            return null;
+            return ImcApi.GetDiPack(packIndex, packCnt);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte GetDnoDo(short dno)
         {
-
-            return 0;
+            return ImcApi.GetDo(dno);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetGrpDo(short grpno)
         {
-
-            return 0;
+            return (short)ImcApi.GetDoPack(grpno, 1)[0];
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ushort[] GetPackDo(short packIndex, short packCnt)
         {
-
-            // Null as well. Check it before reading output bits.
-            return null;
+            return ImcApi.GetDoPack(packIndex, packCnt);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short SetDnoDo(short dno, short value)
         {
-            
-            return 0;
+            return ImcApi.SetDo(dno, value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetDnoAd(short dno)
         {
-            
-            return 0;
+            return ImcApi.GetAd(dno);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short[] GetGrpAd(short adIndex, short adCnt)
         {
-            
-            // Null as well. Check it before reading analog values.
-            return null;
+            return Enumerable.Range(adIndex, adCnt).Select(i => ImcApi.GetAd((short)i)).ToArray();
         }
 
-        /// <summary>
-        /// motionSdo is not read or written, so its fields come back as passed.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short ReadSdoData(MotionSdo motionSdo)
         {
-            
-            return 0;
+            var result = ImcApi.ReadObject(motionSdo.SDO.StationNo, motionSdo.SDO.Index, motionSdo.SDO.SubIndex, out var value);
+            if (result == 0) motionSdo.SDO.DataVal = value;
+            return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short WriteSdoData(MotionSdo motionSdo)
         {
-            
-            return 0;
+            return ImcApi.WriteObject(motionSdo.SDO.StationNo, motionSdo.SDO.Index, motionSdo.SDO.SubIndex, motionSdo.SDO.DataVal);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetPdoConfig()
         {
-            
-            return 0;
+            return ImcApi.PdoConfig();
         }
 
-        /// <summary>
-        /// motionPdo is left unchanged, and the call returns 0.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short WritePdoData(MotionPdo motionPdo)
         {
-            
-            return 0;
+            return WriteSdoData(motionPdo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short ReadPdoData(MotionPdo motionPdo)
         {
-            
-            return 0;
+            return ReadSdoData(motionPdo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public uint WriteUserCode(string data)
         {
-
-            return 0;
+            return ImcApi.WriteUserCode(data);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public uint CheckUserCode(string data)
         {
-
-            return 0;
+            return ImcApi.CheckUserCode(data);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public uint WriteUserData(string data)
         {
-
-            return 0;
+            return ImcApi.WriteUserData(data);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public uint ReadUserData(ref StringBuilder dataBuilder, short len)
         {
-
-            // dataBuilder is not reassigned or appended to, so it holds whatever the caller put in
-            // it.
-            return 0;
+            return ImcApi.ReadUserData(dataBuilder, len);
         }
     }
 }

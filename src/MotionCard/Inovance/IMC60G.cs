@@ -1,9 +1,9 @@
 using System;
+using System.Linq;
 using System.Text;
 using BRARAVEL.Api.Common.Logger;
 using BRARAVEL.Api.Motion.Driver;
 using BRARAVEL.Api.Common.Util;
-using BRARAVEL.Api.Common.Exception;
 using BRARAVEL.Api.Motion.Model;
 using BRARAVEL.Api.Motion.Wrap.Imc;
 using System.Runtime.CompilerServices;
@@ -11,8 +11,7 @@ using System.Runtime.CompilerServices;
 namespace BRARAVEL.Motion.MotionCard.Inovance
 {
     /// <summary>
-    /// Driver for the IMC60G card behind IMotionDriver. Every member returns a fixed value without
-    /// a card call, so output never varies with the arguments.
+    /// Driver for the IMC60G card behind IMotionDriver. Every member calls the IMC card library.
     /// </summary>
     public class IMC60G : IMotionDriver
     {
@@ -37,8 +36,7 @@ namespace BRARAVEL.Motion.MotionCard.Inovance
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetModelCode()
         {
-            // The model code is always an empty string.
-            return String.Empty;
+            return ImcApi.ModelCode();
         }
 
         /// <summary>
@@ -47,7 +45,13 @@ namespace BRARAVEL.Motion.MotionCard.Inovance
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InitBoard()
         {
-            
+            ImcApi.Open(0);
+            axisNum = ImcApi.GetAxisNum();
+            axisStsLength = axisNum;
+            diNum = ImcApi.GetDiNum();
+            doNum = ImcApi.GetDoNum();
+            daNum = ImcApi.GetDaNum();
+            logger.Info($"card opened: {axisNum} axes, {diNum} DI, {doNum} DO, {daNum} DA");
         }
 
         /// <summary>
@@ -57,284 +61,236 @@ namespace BRARAVEL.Motion.MotionCard.Inovance
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ulong GetHandler()
         {
-            // The handle is always 0.
-            return 0;
+            return ImcApi.Handle();
         }
 
-        /// <summary>
-        /// Close and reset change no state and can be repeated.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CloseBoard()
         {
-            
+            ImcApi.Close();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ResetBoard()
         {
-            
+            ImcApi.Reset();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CheckHealth()
         {
-            
-            // Always true, so this card is never reported unhealthy.
-            return true;
+            return ImcApi.EcatState() == 8;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetEcatStatus()
         {
-            
-            // Status is always 0.
-            return 0;
+            return ImcApi.EcatState();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetEcatErrorCode()
         {
-            
-            // The error code is always 0.
-            return 0;
+            return ImcApi.EcatError();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetAxisNum()
         {
-            
-            // The axis count is 0, so callers that size arrays from it get empty arrays.
-            return 0;
+            return ImcApi.GetAxisNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetDiNum()
         {
-            
-            return 0;
+            return ImcApi.GetDiNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetDoNum()
         {
-            
-            return 0;
+            return ImcApi.GetDoNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetAdNum()
         {
-            
-            return 0;
+            return ImcApi.GetAdNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetDaNum()
         {
-            
-            // The DA count is 0, as are the DI, DO and AD counts above.
-            return 0;
+            return ImcApi.GetDaNum();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsAxisEnable(short axisNo)
         {
-            
-            // Every axis reads as enabled, whatever axisNo.
-            return true;
+            return ImcApi.IsEnabled(axisNo);
         }
 
-        /// <summary>
-        /// status is never written, so the caller's prior value survives.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetAxisStatus(short axisNo, ref int status)
         {
-            
+            status = ImcApi.GetStatus(axisNo);
         }
 
-        /// <summary>
-        /// statusArr stays the caller's array, with its contents untouched.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetMultiAxisStatus(short count, ref int[] statusArr)
         {
-            
+            statusArr = Enumerable.Range(0, count).Select(i => ImcApi.GetStatus((short)i)).ToArray();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AxisEnable(short axisNo)
         {
-            
+            ImcApi.Enable(axisNo, true);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AxisDisable(short axisNo)
         {
-            
+            ImcApi.Enable(axisNo, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AxisEnabled(short axisNo, bool enabled)
         {
-            
+            ImcApi.Enable(axisNo, enabled);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short SetSoftLimit(short axisNo, ushort sourceSel, int limitN, int limitP)
         {
-
-            return 0;
+            return ImcApi.SetSoftLimit(axisNo, limitN, limitP);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetMoveProfile(short axisNo, AxisMoveParma moveParam)
         {
-            
+            ImcApi.SetProfile(axisNo, moveParam.Vel, moveParam.Acc, moveParam.Dec);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateMoveTargetProfile(short axisNo, AxisMoveParma moveParam)
         {
-            
+            ImcApi.SetProfile(axisNo, moveParam.Vel, moveParam.Acc, moveParam.Dec);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateMoveKeepProfile(short axisNo, AxisMoveParma moveParam)
         {
-            
+            ImcApi.SetProfile(axisNo, moveParam.Vel, moveParam.Acc, moveParam.Dec);
         }
 
-        /// <summary>
-        /// Motion commands return 0 and do not move the axis.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveRel(short axisNo, ushort direction, double dist)
         {
-            
-            return 0;
+            return ImcApi.MoveBy(axisNo, direction == 0 ? dist : -dist);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveAbs(short axisNo, ushort direction, double dist)
         {
-            
-            return 0;
+            return ImcApi.MoveTo(axisNo, direction == 0 ? dist : -dist);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveAbsUpdate(short axisNo, ushort direction, double dist)
         {
-            
-            return 0;
+            return ImcApi.MoveTo(axisNo, direction == 0 ? dist : -dist);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveKeep(short axisNo, double vel, ushort direction)
         {
-            
-            return 0;
+            return ImcApi.Keep(axisNo, vel);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveStop(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Stop(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MovePause(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Stop(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short MoveResume(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Resume(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ClearCounter(short axisNo)
         {
-            
+            ImcApi.SetPos(axisNo, 0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ClearError(short axisNo)
         {
-            
+            ImcApi.ClearAlarm(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public double GetEncPos(short axisNo)
         {
-            
-            // The encoder position is always 0, whatever SetEncPos was given.
-            return 0;
+            return ImcApi.GetPos(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public double GetPrfPos(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.GetPos(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short SetEncPos(short axisNo, double pos)
         {
-            
-            return 0;
+            return ImcApi.SetPos(axisNo, pos);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short EmgStop(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Stop(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short EmgStopAll()
         {
-            
-            return 0;
+            return (short)Enumerable.Range(0, ImcApi.GetAxisNum()).Sum(i => ImcApi.Stop((short)i));
         }
 
-        /// <summary>
-        /// Returns 0 without reading homeParam.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short Home(short axisNo, AxisHomeParam homeParam)
         {
-            
-            return 0;
+            return ImcApi.Home(axisNo, homeParam.HomeMode, homeParam.MaxPos);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetHomeStatus(short axisNo)
         {
-            // The home status is always 0.
-            return 0;
+            return ImcApi.HomeStatus(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short EndHome(short axisNo)
         {
-            
-            return 0;
+            return ImcApi.Stop(axisNo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetIONum(ref ushort inNum, ref ushort outNum)
         {
-            
-            // inNum and outNum are not written, so they keep the caller's values.
+            inNum = (ushort)ImcApi.GetDiNum();
+            outNum = (ushort)ImcApi.GetDoNum();
             return 0;
         }
 
@@ -347,136 +303,111 @@ namespace BRARAVEL.Motion.MotionCard.Inovance
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte GetDnoDi(short dno)
         {
-            
-            return 0;
+            return ImcApi.GetDi(dno);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetGrpDi(short grpno)
         {
-            
-            return 0;
+            return (short)ImcApi.GetDiPack(grpno, 1)[0];
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ushort[] GetPackDi(short packIndex, short packCnt)
         {
-            
-            // Null rather than an empty array, so check for null first.
-            return null;
+            return ImcApi.GetDiPack(packIndex, packCnt);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte GetDnoDo(short dno)
         {
-
-            return 0;
+            return ImcApi.GetDo(dno);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetGrpDo(short grpno)
         {
-
-            return 0;
+            return (short)ImcApi.GetDoPack(grpno, 1)[0];
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ushort[] GetPackDo(short packIndex, short packCnt)
         {
-
-            // Null as well. Guard it before use.
-            return null;
+            return ImcApi.GetDoPack(packIndex, packCnt);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short SetDnoDo(short dno, short value)
         {
-            
-            return 0;
+            return ImcApi.SetDo(dno, value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetDnoAd(short dno)
         {
-            
-            return 0;
+            return ImcApi.GetAd(dno);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short[] GetGrpAd(short adIndex, short adCnt)
         {
-            // Null as well. Guard it before use.
-            return null;
+            return Enumerable.Range(adIndex, adCnt).Select(i => ImcApi.GetAd((short)i)).ToArray();
         }
 
-        /// <summary>
-        /// motionSdo comes back unchanged.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short ReadSdoData(MotionSdo motionSdo)
         {
-            
-            return 0;
+            var result = ImcApi.ReadObject(motionSdo.SDO.StationNo, motionSdo.SDO.Index, motionSdo.SDO.SubIndex, out var value);
+            if (result == 0) motionSdo.SDO.DataVal = value;
+            return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short WriteSdoData(MotionSdo motionSdo)
         {
-            
-            return 0;
+            return ImcApi.WriteObject(motionSdo.SDO.StationNo, motionSdo.SDO.Index, motionSdo.SDO.SubIndex, motionSdo.SDO.DataVal);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short GetPdoConfig()
         {
-            
-            return 0;
+            return ImcApi.PdoConfig();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short WritePdoData(MotionPdo motionPdo)
         {
-            
-            return 0;
+            return WriteSdoData(motionPdo);
         }
 
-        /// <summary>
-        /// motionPdo comes back unchanged.
-        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public short ReadPdoData(MotionPdo motionPdo)
         {
-            
-            return 0;
+            return ReadSdoData(motionPdo);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public uint WriteUserCode(string data)
         {
-
-            return 0;
+            return ImcApi.WriteUserCode(data);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public uint CheckUserCode(string data)
         {
-
-            return 0;
+            return ImcApi.CheckUserCode(data);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public uint WriteUserData(string data)
         {
-
-            return 0;
+            return ImcApi.WriteUserData(data);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public uint ReadUserData(ref StringBuilder dataBuilder, short len)
         {
-
-            // dataBuilder is left as passed, with nothing appended.
-            return 0;
+            return ImcApi.ReadUserData(dataBuilder, len);
         }
     }
 }
