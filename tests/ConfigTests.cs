@@ -54,9 +54,9 @@ public class ConfigTests
     {
         var cacher = MotionCacher.Instance;
 
-        // Axes: the last match wins; I/O: the first.
+        // Axes: the last match of a code wins; I/O: the first.
         Assert.Equal(6, cacher.GetMotionAxis("DUP").AxisNo);
-        Assert.Equal("W", cacher.GetMotionAxis((short)5).Code);
+        Assert.Equal("W", cacher.GetMotionAxis((short)7).Code);
         Assert.Equal(0, cacher.GetMotionDi("DI0").IO.SiteNo);
         Assert.Equal(1, cacher.GetMotionDo("DO1").IO.SiteNo);
         Assert.Equal(20, cacher.GetMotionDio("DIO0").IO.SiteNo);

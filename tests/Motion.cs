@@ -27,7 +27,7 @@ public static class Motion
         ConfigDefList.DB_CONNECTION = $"Data Source={path}";
         var db = SqlSugarHelper.getDb();
         db.CodeFirst.InitTables(typeof(MotionAxisEntity), typeof(MotionIOEntity), typeof(MotionAOEntity), typeof(MotionPdoEntity));
-        foreach (var (dev, catalog, code, no) in new[] { (0, "A", "X", 0), (0, "A", "Y", 1), (0, "A", "DUP", 5), (0, "B", "Z", 2), (1, "C", "DUP", 6), (1, "C", "W", 5) })
+        foreach (var (dev, catalog, code, no) in new[] { (0, "A", "X", 0), (0, "A", "Y", 1), (0, "A", "DUP", 5), (0, "B", "Z", 2), (1, "C", "DUP", 6), (1, "C", "W", 7) })
             db.Insertable(new MotionAxisEntity { Type = "AXIS", Code = code, Name = code, Catalog = catalog, DevNo = (short)dev, AxisNo = (short)no, UnitName = "mm", PTag = "", NTag = "" }).ExecuteCommand();
         foreach (var (dev, catalog, type, code, site) in new[] { (0, "A", "DI", "DI0", 0), (0, "A", "DI", "DI1", 1), (0, "A", "DO", "DO0", 0), (0, "A", "DO", "DO1", 1),
                      (0, "A", "DIO", "DIO0", 20), (0, "B", "DO", "DO17", 17), (1, "C", "DI", "DI0", 9) })
@@ -36,7 +36,8 @@ public static class Motion
         foreach (var rw in new short[] { 1, 2 })
             db.Insertable(new MotionPdoEntity { Type = "PDO", Code = "P1", Name = "P1", Group = "G", RW = rw, StationNo = 1, Index = 0x6040, SubIndex = 0, DataSize = 2 }).ExecuteCommand();
 
-        RecipeCacher.Instance.Speeds = new() { new RecipeSpeed { Code = "FAST", Vel = 10000, Acc = 1E5, Dec = 1E5 }, new RecipeSpeed { Code = "SLOW", Vel = 50, Acc = 500, Dec = 500 } };
+        RecipeCacher.Instance.Speeds = new() { new RecipeSpeed { Code = "FAST", Vel = 10000, Acc = 1E5, Dec = 1E5 }, new RecipeSpeed { Code = "SLOW", Vel = 50, Acc = 500, Dec = 500 },
+            new RecipeSpeed { Code = "MID", Vel = 600, Acc = 6000, Dec = 6000 } };
         RecipeCacher.Instance.Points = new()
         {
             new RecipePoint { Code = "P1", PositionItems = new() { ["X"] = 10, ["Y"] = 20, ["Z"] = null } },
