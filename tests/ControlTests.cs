@@ -146,6 +146,18 @@ public class ControlTests
         finally { cacher.AxisHomeParams2FIX.Remove("Y"); }
         Assert.Equal(2, timeouts);
         Assert.Equal((0.0, 0.0), (card.GetEncPos(2), card.GetEncPos(1)));
+
+        // A recovery whose own home times out too ends the wait, with Y still on its way.
+        Settle();
+        control.Set("TimeoutHome", 100);
+        control.MoveAbs("Y", "FAST", 300, true);
+        control.UpdateMoveSpeed("Y", "SLOW");
+        cacher.AxisHomeParamsReverse["Y"] = new AxisHomeParamReverse { Switch = true, MaxRepeat = 1, Code = "Y", HomeMode = 2, MaxPos = 50, SpeedCode = "FAST" };
+        try { control.HomeFast("Y", "FAST", false, onTimeout: () => timeouts++, timeout: 100); }
+        finally { cacher.AxisHomeParamsReverse.Remove("Y"); }
+        Assert.True(card.GetEncPos(1) > 0);
+        Assert.Equal(3, timeouts);
+        control.Stop("Y", true);
     }
 
     [Fact]

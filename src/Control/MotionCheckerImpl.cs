@@ -15,7 +15,7 @@ namespace BRARAVEL.Motion.Control
     /// </summary>
     public partial class MotionCheckerImpl : IMotionChecker
     {
-        private static readonly ILogger Logger = LogFactory.Get(nameof(MotionDriverFactory));
+        private static readonly ILogger Logger = LogFactory.Get(nameof(MotionCheckerImpl));
 
         /// <summary>모션 캐시</summary>
         private readonly MotionCacher _motionCacher;

@@ -1,6 +1,7 @@
 namespace BRARAVEL.Motion.Control
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Linq;
     using System.Runtime.CompilerServices;
@@ -62,6 +63,12 @@ namespace BRARAVEL.Motion.Control
         /// May be null, in which case cancellation is never reported.
         /// </summary>
         private TaskToken taskToken;
+
+        /// <summary>
+        /// Axes whose home recovery is running: a timeout in the recovery's own homes is not
+        /// recovered again.
+        /// </summary>
+        private readonly ConcurrentDictionary<string, bool> homeRecovering_ = new();
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public MotionControlImpl(TaskToken taskToken)
@@ -334,45 +341,52 @@ namespace BRARAVEL.Motion.Control
             var elapsed = axis.WatchHome.ElapsedMilliseconds;
             // When the home time limit is exceeded, recovery runs in a fixed order: the timeout
             // callback first, then the reverse-home recovery if it is switched on, otherwise the
-            // second-axis recovery if it is switched on. Only when neither is switched on is the
-            // timeout logged and waiting ended.
+            // second-axis recovery if it is switched on, and waiting ends after it. Only when
+            // neither is switched on, or the axis is already recovering, is the timeout logged.
             if (elapsed > timeout)
             {
                 onTimeout?.Invoke();
                 var axisHomeParamReverse = motionCacher_.GetAxisHomeParamReverse(axis.Code);
-                if (axisHomeParamReverse?.Switch == true)
+                if (axisHomeParamReverse?.Switch == true && homeRecovering_.TryAdd(axis.Code, true))
                 {
-                    var maxRepeat = axisHomeParamReverse.MaxRepeat;
-                    for (var i = 0; i < maxRepeat; i++)
+                    try
                     {
-                        HomeReverse(axisHomeParamReverse.Code, axisHomeParamReverse.HomeMode, axisHomeParamReverse.MaxPos);
-                        // DelayAfter must be zero or more. Thread.Sleep throws on negatives other
-                        // than -1, and -1 blocks forever. When MaxRepeat is above 1 and DelayAfter
-                        // is 0, this is Sleep(0), which only yields the thread.
-                        if (maxRepeat > 1 || axisHomeParamReverse.DelayAfter > 0) Thread.Sleep(axisHomeParamReverse.DelayAfter);
-                    }
+                        var maxRepeat = axisHomeParamReverse.MaxRepeat;
+                        for (var i = 0; i < maxRepeat; i++)
+                        {
+                            HomeReverse(axisHomeParamReverse.Code, axisHomeParamReverse.HomeMode, axisHomeParamReverse.MaxPos);
+                            // DelayAfter must be zero or more. Thread.Sleep throws on negatives other
+                            // than -1, and -1 blocks forever. When MaxRepeat is above 1 and DelayAfter
+                            // is 0, this is Sleep(0), which only yields the thread.
+                            if (maxRepeat > 1 || axisHomeParamReverse.DelayAfter > 0) Thread.Sleep(axisHomeParamReverse.DelayAfter);
+                        }
 
-                    // After the reverse steps, a fresh fast home is issued, which also waits.
-                    // Returning true keeps the caller's loop polling, and it ends once CheckDone
-                    // reports the axis finished.
-                    HomeFast(axis.Code, axisHomeParamReverse.SpeedCode, false);
-                    return true;
+                        // After the reverse steps, a fresh fast home is issued, which also waits
+                        // until the axis is done, the task is cancelled or it times out.
+                        HomeFast(axis.Code, axisHomeParamReverse.SpeedCode, false);
+                    }
+                    finally { homeRecovering_.TryRemove(axis.Code, out _); }
+                    return false;
                 }
 
                 var param2FIX = motionCacher_.GetAxisHomeParam2FIX(axis.Code);
-                if (param2FIX?.Switch == true)
+                if (param2FIX?.Switch == true && homeRecovering_.TryAdd(axis.Code, true))
                 {
-                    var maxRepeat = param2FIX.MaxRepeat;
-                    for (var i = 0; i < maxRepeat; i++)
+                    try
                     {
-                        // Each Home here waits with the default TimeoutHome, and it can itself
-                        // reach this recovery code for that axis.
-                        Home(param2FIX.Code);
-                        if (maxRepeat > 1 || param2FIX.DelayAfter > 0) Thread.Sleep(param2FIX.DelayAfter);
-                    }
+                        var maxRepeat = param2FIX.MaxRepeat;
+                        for (var i = 0; i < maxRepeat; i++)
+                        {
+                            // Each Home here waits with the default TimeoutHome, and it can itself
+                            // reach this recovery code for another axis.
+                            Home(param2FIX.Code);
+                            if (maxRepeat > 1 || param2FIX.DelayAfter > 0) Thread.Sleep(param2FIX.DelayAfter);
+                        }
 
-                    HomeFast(axis.Code, param2FIX.SpeedCode, false);
-                    return true;
+                        HomeFast(axis.Code, param2FIX.SpeedCode, false);
+                    }
+                    finally { homeRecovering_.TryRemove(axis.Code, out _); }
+                    return false;
                 }
 
                 // Elapsed time is reported in whole seconds, rounded down. For example, 5300 ms is
