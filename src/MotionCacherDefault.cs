@@ -84,9 +84,9 @@ public class MotionCacherDefault : MotionCacher
     {
         var deviceGroup = MotionConfigStore.GetMotionIOControllers();
 
-        var diList = deviceGroup.FindAll(group => !group.DoConfigurations.IsNullOrEmpty())
+        var doList = deviceGroup.FindAll(group => !group.DoConfigurations.IsNullOrEmpty())
             .SelectMany(group => group.DoConfigurations);
-        MotionIO? model = diList.ToList().Find(model => model.Code == code);
+        MotionIO? model = doList.ToList().Find(model => model.Code == code);
 
         return model;
     }
@@ -95,9 +95,9 @@ public class MotionCacherDefault : MotionCacher
     {
         var deviceGroup = MotionConfigStore.GetMotionIOControllers();
 
-        var diList = deviceGroup.FindAll(group => !group.DioConfigurations.IsNullOrEmpty())
+        var dioList = deviceGroup.FindAll(group => !group.DioConfigurations.IsNullOrEmpty())
             .SelectMany(group => group.DioConfigurations);
-        MotionIO? model = diList.ToList().Find(model => model.Code == code);
+        MotionIO? model = dioList.ToList().Find(model => model.Code == code);
 
         return model;
     }
