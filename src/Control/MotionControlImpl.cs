@@ -166,8 +166,7 @@ namespace BRARAVEL.Motion.Control
             foreach (var axisCode in axisCodes)
             {
                 var m = GetAxis(axisCode);
-                var o = true; // 目前所有电机统一上使能
-                controlDriver_.Enable(m, o);
+                controlDriver_.Enable(m, true); // 目前所有电机统一上使能
                 // Here clearError only decides whether there is a pause of axisInterval ms between
                 // axes. Every axis is switched on either way.
                 if (clearError) Thread.Sleep(axisInterval);
@@ -182,9 +181,8 @@ namespace BRARAVEL.Motion.Control
             {
                 // The value passed to Enable is true, so every axis is switched on and the pause
                 // after each one always runs.
-                var clearError = true; // 目前所有电机统一上使能
-                controlDriver_.Enable(motionAxis, clearError);
-                if (clearError) Thread.Sleep(axisInterval);
+                controlDriver_.Enable(motionAxis, true); // 目前所有电机统一上使能
+                Thread.Sleep(axisInterval);
             }
         }
 
