@@ -22,7 +22,7 @@ namespace BRARAVEL.Motion.Control
         private static readonly ILogger logger = LogFactory.Get<MotionCaptureImpl>();
 
         private readonly MotionCacher cacher;
-        private readonly IMotionDriverParser driver;
+        private readonly IMotionDriverParser parser;
 
         private List<MotionAxis> captureAxes;
         private List<MotionIO> captureDos;
@@ -35,7 +35,7 @@ namespace BRARAVEL.Motion.Control
             // The cacher is a shared singleton, so the axes and outputs it returns come from the
             // same cache as other users.
             cacher = MotionCacher.Instance;
-            driver = MotionDriverFactory.GetDriverParser();
+            parser = MotionDriverFactory.GetDriverParser();
         }
 
         /// <summary>
@@ -55,9 +55,9 @@ namespace BRARAVEL.Motion.Control
                 {
                     foreach (var axis in captureAxes)
                     {
-                        // The driver fills the position into each cached axis object, so the
+                        // The parser fills the position into each cached axis object, so the
                         // snapshot holds the values read at capture time.
-                        driver.CapturePosition(axis);
+                        parser.CapturePosition(axis);
                     }
                 }
             }
@@ -69,7 +69,7 @@ namespace BRARAVEL.Motion.Control
                 {
                     foreach (var capDo in captureDos)
                     {
-                        driver.CaptureState(capDo);
+                        parser.CaptureState(capDo);
                     }
                 }
             }
@@ -111,9 +111,9 @@ namespace BRARAVEL.Motion.Control
                 else
                 {
                     // Outputs from every device are flattened into one list, each read through the
-                    // driver's cached state.
+                    // parser's cached state.
                     motionIOs = devs.SelectMany(d=>d.Ios).Select(
-                        io=> driver.CaptureStateByCached(io)
+                        io=> parser.CaptureStateByCached(io)
                     ).ToList();
                 }
             }
