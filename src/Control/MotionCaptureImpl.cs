@@ -131,7 +131,7 @@ namespace BRARAVEL.Motion.Control
                 (d, m) =>
                 {
                     // Positions count as equal within 0.0001, so 10.00005 and 10.0 match but
-                    // 10.0002 and 10.0 do not; Id, name and alarm must match exactly.
+                    // 10.0002 and 10.0 do not; axis number, name and alarm must match exactly.
                     return d.AxisNo == m.AxisNo && d.Name == m.Name && Math.Abs(d.CoordinatePos - m.CoordinatePos) < 0.0001 && d.Alarm == m.Alarm;
                 },
                 (d, m) =>
