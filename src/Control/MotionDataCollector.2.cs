@@ -12,7 +12,7 @@ namespace BRARAVEL.Motion.Control
         /// </summary>
         static MotionDataCollector()
         {
-            nYr8KN12k3 = LogFactory.Get("MotionDataCollector");
+            logger = LogFactory.Get("MotionDataCollector");
         }
         
         /// <summary>
