@@ -44,7 +44,7 @@ public class VirtualCard : IMotionDriver
     private readonly ConcurrentDictionary<(short, short, short), long> _objects = new();
 
     /// <summary>
-    /// NoInlining keeps each stub a distinct call. Every member below follows the same pattern.
+    /// NoInlining keeps each member a distinct call. Every member below follows the same pattern.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ClearCounter(short axisNo) => SetEncPos(axisNo, 0);
